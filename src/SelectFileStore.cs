@@ -513,7 +513,7 @@ namespace FENTETRO.NevoUtil {
 
 			if (registry != null){
 				if (registry.OpenRegistry(Win32Registry.CERootRegistryKey.HKEY_CURRENT_USER, NevoDefines.NEVOREGISTRY_USERKEY)){
-					Object objValue = registry.GetRegistryValue(NevoDefines.NEVOREGISTRY_ROOTDIR, txtFolderName.Text);
+					Object objValue = registry.GetRegistryValue(NevoDefines.NEVOREGISTRY_TEMPDIR, txtFolderName.Text);
 					if (objValue != null){
 						txtFolderName.Text = objValue.ToString();
 					}
