@@ -55,7 +55,9 @@ namespace FENTETRO.NevoUtil {
 					curR = startColor.R + (Int32) (((float)(destR*i))/((float)width));
 					curG = startColor.G + (Int32)(((float)(destG * i)) / ((float)width));
 					curB = startColor.B + (Int32)(((float)(destB * i)) / ((float)width));
-					graphic.DrawLine(new Pen(Color.FromArgb(curR, curG, curB)), area.X + i, top, area.X + i, bottom);
+					using (Pen linePen = new Pen(Color.FromArgb(curR, curG, curB))) {
+						graphic.DrawLine(linePen, area.X + i, top, area.X + i, bottom);
+					}
 				}
 			}
 		}
@@ -78,7 +80,9 @@ namespace FENTETRO.NevoUtil {
 					curR = startColor.R + (Int32)(((float)(destR * i)) / ((float)height));
 					curG = startColor.G + (Int32)(((float)(destG * i)) / ((float)height));
 					curB = startColor.B + (Int32)(((float)(destB * i)) / ((float)height));
-					graphic.DrawLine(new Pen(Color.FromArgb(curR, curG, curB)), left, area.Y + i, right, area.Y + i);
+					using (Pen linePen = new Pen(Color.FromArgb(curR, curG, curB))) {
+						graphic.DrawLine(linePen, left, area.Y + i, right, area.Y + i);
+					}
 				}
 			}
 		}

@@ -104,6 +104,10 @@ namespace FENTETRO.NevoUtil {
 			_bThreadWorking = false;
 			_threadFolderMonitor = null;
 			base.Dispose( disposing );
+			if (disposing) {
+				pieGraphic.Dispose();
+				pieBitmap.Dispose();
+			} // end if
 		}
 
 		#region Windows Form Designer generated code
@@ -379,7 +383,7 @@ namespace FENTETRO.NevoUtil {
 					Size pieSize = new Size(picPieBox.Size.Width - 1, picPieBox.Size.Height - 1);
 
 					// clear the pie graphic
-					pieGraphic.FillRectangle(new SolidBrush(Color.White), new Rectangle(0, 0, 50, 50));
+					pieGraphic.Clear(Color.White);
 					pieGraphic.FillEllipse(usedBrush, area);
 					if (freeBytesAvailableToCaller > _MinDiskSpaces) {
 						_bHasEnoughSpaces = true;
@@ -408,6 +412,9 @@ namespace FENTETRO.NevoUtil {
 						System.Resources.ResourceManager rm = new System.Resources.ResourceManager(typeof(SelectFileStore));
 						lblDiskSpaces.Text = String.Format(rm.GetString("txtFormatTotalSpace") + "\n" + rm.GetString("txtFormatFreeSpace"), TotalMB.ToString("N", nfi), FreeMB.ToString("N", nfi));
 					} // end if
+					usedBrush.Dispose();
+					curBrush.Dispose();
+					blackPen.Dispose();
 
 					picPieBox.Image = pieBitmap;
 				} // end if
@@ -420,12 +427,15 @@ namespace FENTETRO.NevoUtil {
 
 		/// <summary>
 		/// Syncs only the root's direct children with the folders now on disk; deeper levels stay
-		/// as first built.
+		/// as first built. Called on the monitor thread, it hands itself on to the tree's own thread
+		/// once the tree has a window.
 		/// </summary>
 		private void CheckFolders() {
 			TreeNodeCollection nodes = _RootNode.Nodes;;
 			try {
-				if (nodes != null){
+				if (tvwDirectories.InvokeRequired) {
+					tvwDirectories.BeginInvoke(new MethodInvoker(CheckFolders));
+				} else if (nodes != null){
 					String ParentPath = (String)(_RootNode.Tag);
 					String[] subDirs = Directory.GetDirectories(ParentPath);
 			
@@ -494,6 +504,9 @@ namespace FENTETRO.NevoUtil {
 				Thread.Sleep(200);
 			} // end while
 
+			if (handleMonitor != UInt32.MaxValue) {
+				Win32Wrapper.CloseHandle(handleMonitor);
+			} // end if
 			_threadFolderMonitor = null;
 		}
 

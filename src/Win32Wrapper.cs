@@ -34,7 +34,7 @@ namespace FENTETRO.NevoUtil
         /// <summary>
         /// Shows windows
         /// </summary>
-        public const int SW_SHOW = 12;
+        public const int SW_SHOW = 5;
 
         /// <summary>
         /// The SIP states

@@ -12,6 +12,6 @@ device="$top/device"
 export COREDLL_REGISTRY="$device/registry.txt"
 cd "$device" || exit 1
 if [ -z "$DISPLAY" ]; then
-	exec xvfb-run -a mono "$exe"
+	exec xvfb-run -a -s -noreset mono "$exe"
 fi
 exec mono "$exe"

@@ -24,6 +24,7 @@ public class SelectFileStoreTests : IDisposable {
 
 	public void Dispose() {
 		Environment.CurrentDirectory = _startFolder;
+		Control.CheckForIllegalCrossThreadCalls = false;
 	}
 
 	static TreeView Tree(Form dialog) {
@@ -92,7 +93,10 @@ public class SelectFileStoreTests : IDisposable {
 	[Fact]
 	public void FoldersMadeOrRemovedUnderTheRootReachTheTree() {
 		string added = Path.Combine("\\", "Nevo2");
+		// as under a debugger: a control's window touched off the thread that made it throws
+		Control.CheckForIllegalCrossThreadCalls = true;
 		using (SelectFileStore dialog = new SelectFileStore()) {
+			dialog.Show();
 			// the monitor thread arms its watch on \ first
 			Thread.Sleep(500);
 			Directory.CreateDirectory(added);
