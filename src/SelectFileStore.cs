@@ -274,8 +274,7 @@ namespace FENTETRO.NevoUtil {
 		{
 			SelectFileStore form = new SelectFileStore();
 			Application.Run(form);
-			int result = (int)(form.DialogResult);
-			return result;
+			return (int)form.DialogResult;
 		}
 
 		private void tvwDirectories_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e) {
@@ -374,7 +373,7 @@ namespace FENTETRO.NevoUtil {
 			try {
 				if (Win32Wrapper.GetDiskFreeSpaceEx(txtFolderName.Text, ref freeBytesAvailableToCaller, ref totalNumberOfBytes, ref totalNumberOfFreeBytes)) {
 					Double startAngle = 0;
-					Double sweepAngle = 0;
+					Double endAngle = 0;
 					SolidBrush usedBrush = new SolidBrush(Color.FromArgb(0, 0, 255));
 					SolidBrush curBrush = null;
 					Pen blackPen = new Pen(Color.Black);
@@ -396,19 +395,19 @@ namespace FENTETRO.NevoUtil {
 
 					if (_ShowProgressbar && totalNumberOfBytes > 0) {
 						// Get the pie diagram
-						Int32 totalUsage = (Int32)((freeBytesAvailableToCaller * 100) / totalNumberOfBytes);
-						if (totalUsage > 100){
-							totalUsage = 100;	// Workaround to avoid overflow exception
+						Int32 freePercentage = (Int32)((freeBytesAvailableToCaller * 100) / totalNumberOfBytes);
+						if (freePercentage > 100){
+							freePercentage = 100;	// Workaround to avoid overflow exception
 						} // end if
-						startAngle = (Double)(360 - (totalUsage * 360) / 100);
-						sweepAngle = (Double)(360);
-						NevoUtils.FillPie(pieGraphic, curBrush, center, pieSize, startAngle, sweepAngle);
+						startAngle = 360 - (freePercentage * 360) / 100;
+						endAngle = 360;
+						NevoUtils.FillPie(pieGraphic, curBrush, center, pieSize, startAngle, endAngle);
 						pieGraphic.DrawEllipse(blackPen, area);
 
 						// Output the memory status in form of text
 						NumberFormatInfo nfi = CultureInfo.CurrentCulture.NumberFormat;
-						Double FreeMB = (Double)freeBytesAvailableToCaller/1024.0/1024.0;
-						Double TotalMB = (Double)totalNumberOfBytes/1024.0/1024.0;
+						Double FreeMB = freeBytesAvailableToCaller/1024.0/1024.0;
+						Double TotalMB = totalNumberOfBytes/1024.0/1024.0;
 						System.Resources.ResourceManager rm = new System.Resources.ResourceManager(typeof(SelectFileStore));
 						lblDiskSpaces.Text = String.Format(rm.GetString("txtFormatTotalSpace") + "\n" + rm.GetString("txtFormatFreeSpace"), TotalMB.ToString("N", nfi), FreeMB.ToString("N", nfi));
 					} // end if
@@ -431,7 +430,7 @@ namespace FENTETRO.NevoUtil {
 		/// once the tree has a window.
 		/// </summary>
 		private void CheckFolders() {
-			TreeNodeCollection nodes = _RootNode.Nodes;;
+			TreeNodeCollection nodes = _RootNode.Nodes;
 			try {
 				if (tvwDirectories.InvokeRequired) {
 					tvwDirectories.BeginInvoke(new MethodInvoker(CheckFolders));
@@ -478,7 +477,7 @@ namespace FENTETRO.NevoUtil {
 								nodes.Add(newNode);
 								tvwDirectories.EndUpdate();
 							} // end if
-						} // end foreach
+						} // next j
 					} // end if
 				} // end if
 			}catch(System.Exception) {
@@ -489,11 +488,11 @@ namespace FENTETRO.NevoUtil {
 			UInt32 handleMonitor = Win32Wrapper.SetFolderChangeNotification(@"\");
 
 			UInt32 nEvent = UInt32.MaxValue;
-			while (_bThreadWorking && _threadFolderMonitor != null && handleMonitor != UInt32.MaxValue) {
+			while (_bThreadWorking && _threadFolderMonitor != null && handleMonitor != Win32Wrapper.INVALID_HANDLE) {
 				nEvent = Win32Wrapper.WaitForSingleObject(handleMonitor, _MONITORFOLDERTIMEOUT);
-				// 0 means the handle was signalled; it is closed before the rescan and a fresh one
-				// requested after.
-				if (nEvent == 0) {
+				// WAIT_OBJECT_0 means the handle was signalled; it is closed before the rescan and a
+				// fresh one requested after.
+				if (nEvent == (UInt32)Win32Wrapper.WAIT_SIGNAL.WAIT_OBJECT_0) {
 					// Check all subfolders
 					Win32Wrapper.CloseHandle(handleMonitor);
 					CheckFolders();
@@ -504,7 +503,7 @@ namespace FENTETRO.NevoUtil {
 				Thread.Sleep(200);
 			} // end while
 
-			if (handleMonitor != UInt32.MaxValue) {
+			if (handleMonitor != Win32Wrapper.INVALID_HANDLE) {
 				Win32Wrapper.CloseHandle(handleMonitor);
 			} // end if
 			_threadFolderMonitor = null;
