@@ -44,17 +44,17 @@ namespace FENTETRO.NevoUtil {
 				Int32 curR;
 				Int32 curG;
 				Int32 curB;
-				Int32 destR = endColor.R - startColor.R;
-				Int32 destG = endColor.G - startColor.G;
-				Int32 destB = endColor.B - startColor.B;
+				Int32 deltaR = endColor.R - startColor.R;
+				Int32 deltaG = endColor.G - startColor.G;
+				Int32 deltaB = endColor.B - startColor.B;
 
 				for (Int32 i = 0; i < width; i++)
                 {
 					// Column i gets start + delta * i / width, truncated, so R going 0 to 100 over
 					// width 4 gives 0, 25, 50, 75; the last column never reaches endColor.
-					curR = startColor.R + (Int32) (((float)(destR*i))/((float)width));
-					curG = startColor.G + (Int32)(((float)(destG * i)) / ((float)width));
-					curB = startColor.B + (Int32)(((float)(destB * i)) / ((float)width));
+					curR = startColor.R + (Int32) (((float)(deltaR*i))/width);
+					curG = startColor.G + (Int32)(((float)(deltaG * i)) / width);
+					curB = startColor.B + (Int32)(((float)(deltaB * i)) / width);
 					using (Pen linePen = new Pen(Color.FromArgb(curR, curG, curB))) {
 						graphic.DrawLine(linePen, area.X + i, top, area.X + i, bottom);
 					}
@@ -71,15 +71,15 @@ namespace FENTETRO.NevoUtil {
 				Int32 curR;
 				Int32 curG;
 				Int32 curB;
-				Int32 destR = endColor.R - startColor.R;
-				Int32 destG = endColor.G - startColor.G;
-				Int32 destB = endColor.B - startColor.B;
+				Int32 deltaR = endColor.R - startColor.R;
+				Int32 deltaG = endColor.G - startColor.G;
+				Int32 deltaB = endColor.B - startColor.B;
 
 				for (Int32 i = 0; i < height; i++)
 				{
-					curR = startColor.R + (Int32)(((float)(destR * i)) / ((float)height));
-					curG = startColor.G + (Int32)(((float)(destG * i)) / ((float)height));
-					curB = startColor.B + (Int32)(((float)(destB * i)) / ((float)height));
+					curR = startColor.R + (Int32)(((float)(deltaR * i)) / height);
+					curG = startColor.G + (Int32)(((float)(deltaG * i)) / height);
+					curB = startColor.B + (Int32)(((float)(deltaB * i)) / height);
 					using (Pen linePen = new Pen(Color.FromArgb(curR, curG, curB))) {
 						graphic.DrawLine(linePen, left, area.Y + i, right, area.Y + i);
 					}
