@@ -129,12 +129,11 @@ namespace FENTETRO.NevoUtil
                 else
                 {
                     // Create the key
-                    uint lpdwDisposition = default(uint);
-                    System.IntPtr lpSecurityAttributes = default(System.IntPtr);
+                    uint lpdwDisposition = 0;
 
                     // Reached when the key could not be opened; creating it also opens it, so the
                     // handle lands in the same field either way.
-                    result = RegCreateKeyEx((uint)rootKey, subKeyName, 0, "", 0, 0, lpSecurityAttributes, ref _CurrentRegistryKey, ref lpdwDisposition);
+                    result = RegCreateKeyEx((uint)rootKey, subKeyName, 0, "", 0, 0, System.IntPtr.Zero, ref _CurrentRegistryKey, ref lpdwDisposition);
                     if (result == (int)RegistryReturnValue.ERROR_SUCCESS)
                     {
                         // registry key is created and opened successfully
@@ -198,7 +197,6 @@ namespace FENTETRO.NevoUtil
                 if (HasRegistryKey() && objValue != null)
                 {
                     RegistryValueType registryValueType;
-                    uint length = 0;
 
                     byte[] data;
                     // Matching on the exact type name means subclasses and other numeric types
@@ -229,9 +227,7 @@ namespace FENTETRO.NevoUtil
                             throw new ArgumentException("Value type is not a supported type");
                     }
 
-                    length = (uint)data.Length;
-
-                    if (RegSetValueEx(_CurrentRegistryKey, fieldName, 0, (uint)registryValueType, data, length) ==
+                    if (RegSetValueEx(_CurrentRegistryKey, fieldName, 0, (uint)registryValueType, data, (uint)data.Length) ==
                         (int)RegistryReturnValue.ERROR_SUCCESS)
                     {
                         rtnVal = true;
@@ -256,7 +252,7 @@ namespace FENTETRO.NevoUtil
 
             return rtnVal;
 
-        } // end of method RegistrySetValue
+        } // end of method SetRegistryValue
 
         /// <summary>
         /// Get value from registry key store
@@ -345,6 +341,6 @@ namespace FENTETRO.NevoUtil
 
             return rtnVal;
 
-        }// end of method RegistryGetValue
+        }// end of method GetRegistryValue
     }
 }
