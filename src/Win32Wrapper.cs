@@ -97,7 +97,7 @@ namespace FENTETRO.NevoUtil
 
         [DllImport("coredll.dll", EntryPoint = "GetDiskFreeSpaceEx")]
         public static extern bool GetDiskFreeSpaceEx(string folderName, ref long uliFreeBytesToUser,
-                ref long uliTotalBytes, ref long uliFrreeBytes);
+                ref long uliTotalBytes, ref long uliFreeBytes);
 
         [DllImport("coredll.dll", EntryPoint = "FindFirstChangeNotification")]
         public static extern uint FindFirstChangeNotification(string folderName, bool bWatchSubtree,
@@ -185,13 +185,13 @@ namespace FENTETRO.NevoUtil
         {
             long uliFreeBytesToUser = 0;
             long uliTotalBytes = 0;
-            long uliFrreeBytes = 0;
+            long uliFreeBytes = 0;
 
             bool retVal = false;
 
             try
             {
-                if (GetDiskFreeSpaceEx(folderName, ref uliFreeBytesToUser, ref uliTotalBytes, ref uliFrreeBytes))
+                if (GetDiskFreeSpaceEx(folderName, ref uliFreeBytesToUser, ref uliTotalBytes, ref uliFreeBytes))
                 {
                     // The free space has to be strictly greater than the minimum; equal space
                     // returns false, as does any failed call.
